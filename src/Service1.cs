@@ -141,7 +141,7 @@ namespace lorvitra
         {
             try
             {
-                string strPath = AppDomain.CurrentDomain.BaseDirectory;
+                string strPath = System.Reflection.Assembly.GetEntryAssembly().Location.Replace("lorvitra.exe", "");
                 string strTmpPath = strPath.Substring(0, 1) + ":\\ralsabex_tmp\\";
                 while (blnRunning)
                 {

@@ -80,9 +80,10 @@ namespace lorvitra
                 // This single thread polls both trigger files.
                 Thread thread = new Thread(new ThreadStart(checkOpenCashDrawerCommand));
                 thread.Start();
-            }catch(Exception)
+            }catch(Exception ex)
             {
-
+                writeLog("ex=" + ex.Message);
+                throw;
             }
         }
 
@@ -118,6 +119,7 @@ namespace lorvitra
                                 proc.Start();
                                 proc.WaitForExit();
                                 string output = proc.StandardOutput.ReadToEnd();
+                                proc.Dispose();
                             }
                             else
                             {
@@ -151,26 +153,31 @@ namespace lorvitra
                     if (File.Exists(strTmpPath + "open_cashdrawer") == true)
                     {
 
-                        // This branch has no inner try, so a failure here reaches the outer catch
-                        // and ends polling.
-                        File.Delete(strTmpPath + "open_cashdrawer");
-                        if (File.Exists(strPath + "open_cashdrawer.bat") == true) 
+                        try
                         {
-                            Process proc = new Process();
-                            proc.StartInfo.FileName = Environment.SystemDirectory + "\\cmd.exe";
-                            proc.StartInfo.Arguments = "/c \"" + strPath + "open_cashdrawer.bat\"";
-                            proc.StartInfo.UseShellExecute = false;
-                            proc.StartInfo.RedirectStandardOutput = true;
-                            proc.Start();
-                            // Waiting here makes batches run strictly one at a time.
-                            proc.WaitForExit();
-                            string output = proc.StandardOutput.ReadToEnd();
+                            File.Delete(strTmpPath + "open_cashdrawer");
+                            if (File.Exists(strPath + "open_cashdrawer.bat") == true) 
+                            {
+                                Process proc = new Process();
+                                proc.StartInfo.FileName = Environment.SystemDirectory + "\\cmd.exe";
+                                proc.StartInfo.Arguments = "/c \"" + strPath + "open_cashdrawer.bat\"";
+                                proc.StartInfo.UseShellExecute = false;
+                                proc.StartInfo.RedirectStandardOutput = true;
+                                proc.Start();
+                                // Waiting here makes batches run strictly one at a time.
+                                proc.WaitForExit();
+                                string output = proc.StandardOutput.ReadToEnd();
+                                proc.Dispose();
+                            }
+                            else
+                            {
+                                writeLog("cmd error=" + strPath + "open_cashdrawer.bat");
+                            }
                         }
-                        else
+                        catch (Exception ex2)
                         {
-                            writeLog("cmd error=" + strPath + "open_cashdrawer.bat");
+                            writeLog("ex2=" + ex2.Message);
                         }
-                        
                     }
                     // Within a single pass, an open request is handled before a status check.
                     if (File.Exists(strTmpPath + "detect_cashdrawer") == true)
@@ -190,6 +197,7 @@ namespace lorvitra
                                 // cashdrawer_status.
                                 proc.WaitForExit();
                                 string output = proc.StandardOutput.ReadToEnd();
+                                proc.Dispose();
                             }
                             else
                             {

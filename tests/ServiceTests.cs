@@ -21,7 +21,7 @@ namespace lorvitra.Tests
         {
             Directory.CreateDirectory(strTmpPath);
             foreach (string strFile in new string[] { strTmpPath + "open_cashdrawer", strTmpPath + "detect_cashdrawer",
-                strTmpPath + "cashdrawer_status", strFolder + "AT-1450.open", strFolder + "detect_cashdrawer.bat" })
+                strTmpPath + "cashdrawer_status", strFolder + "AT-1450.open", strFolder + "detect_cashdrawer.bat", strFolder + "lorvitra.lock" })
             {
                 File.Delete(strFile);
             }
@@ -95,13 +95,23 @@ namespace lorvitra.Tests
         }
 
         [Fact]
-        public void MissingBatchIsLoggedAndPollingGoesOn()
+        public void FailuresAreLoggedAndPollingGoesOn()
         {
             string strLog = strFolder + "C:/ralsabex_tmp/" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
             Directory.CreateDirectory(strFolder + "C:/ralsabex_tmp");
+
+            // An open batch that cannot start once is logged, and later requests are still handled.
+            string strCmd = Path.GetFullPath(strFolder + "../../../../stubs") + "/\\cmd.exe";
+            File.Delete(strCmd + ".off");
+            File.Move(strCmd, strCmd + ".off");
+            Trigger("open_cashdrawer");
+            Assert.True(WaitFor(() => File.Exists(strLog) && File.ReadAllText(strLog).Contains(" ex2=")));
+            File.Move(strCmd + ".off", strCmd);
+            Assert.Equal("\"0\" \r\n", Detect());
+
             File.Delete(strFolder + "open_cashdrawer.bat");
             Trigger("open_cashdrawer");
-            Assert.True(WaitFor(() => File.Exists(strLog)));
+            Assert.True(WaitFor(() => File.ReadAllText(strLog).Contains(" cmd error=")));
             Assert.EndsWith(" cmd error=" + strFolder + "open_cashdrawer.bat\r\n", File.ReadAllText(strLog));
             Assert.Equal("\"0\" \r\n", Detect());
 
@@ -115,6 +125,8 @@ namespace lorvitra.Tests
         [Fact]
         public void StopEndsThePolling()
         {
+            // An answered request shows that the service has started, so SIGTERM reaches OnStop.
+            Assert.Equal("\"0\" \r\n", Detect());
             Assert.True(Stop());
             Trigger("open_cashdrawer");
             Thread.Sleep(500);

@@ -39,7 +39,6 @@ namespace lorvitra
 
         protected override void OnStart(string[] args)
         {
-            System.Reflection.Assembly.GetEntryAssembly().Location.Replace("lorvitra.exe", "");
             try
             {
                 // Only the exe name is removed, so a trailing backslash remains. For example,

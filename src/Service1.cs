@@ -117,7 +117,7 @@ namespace lorvitra
                                 proc.StartInfo.RedirectStandardOutput = true;
                                 proc.Start();
                                 proc.WaitForExit();
-                                string output = proc.StandardOutput.ReadToEnd();
+                                proc.StandardOutput.ReadToEnd();
                                 proc.Dispose();
                             }
                             else
@@ -165,7 +165,7 @@ namespace lorvitra
                                 proc.Start();
                                 // Waiting here makes batches run strictly one at a time.
                                 proc.WaitForExit();
-                                string output = proc.StandardOutput.ReadToEnd();
+                                proc.StandardOutput.ReadToEnd();
                                 proc.Dispose();
                             }
                             else
@@ -195,7 +195,7 @@ namespace lorvitra
                                 // Once the wait returns, the batch has finished writing
                                 // cashdrawer_status.
                                 proc.WaitForExit();
-                                string output = proc.StandardOutput.ReadToEnd();
+                                proc.StandardOutput.ReadToEnd();
                                 proc.Dispose();
                             }
                             else
